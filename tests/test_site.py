@@ -59,7 +59,8 @@ def test_each_client_receives_changed_grids_through_held_request(site):
     answers = {}
 
     def wait(name, browser, page, grid):
-        answers[name, grid] = (shown_version(page, grid),) + callback(browser, page, grid, shown_version(page, grid))
+        sent = shown_version(page, grid)
+        answers[name, grid] = (sent,) + callback(browser, page, grid, sent)
 
     held = []
     for name in ("first", "second"):
@@ -89,7 +90,7 @@ def test_client_that_is_behind_is_answered_at_once_while_its_other_requests_are_
     for thread in held:
         thread.start()
     for _ in range(3):
-        seconds, version, html = callback(browser, page, GRIDS[0], -1)
+        seconds, _, html = callback(browser, page, GRIDS[0], -1)
         assert seconds < 0.5 and len(values(html)) == 25
     for thread in held:
         thread.join()

@@ -95,7 +95,8 @@ namespace Test
                 value2 = randomNo.NextDouble() * 100.0;                
             }
         }
-   private void ThreadProc1()
+
+        private void ThreadProc1()
         {
             int SleepTime = 1000;
 
